@@ -388,7 +388,7 @@ namespace BudgetEng
         internal void ProcessUserInput(Cell cell, decimal value)
         {
             if (value == cell.Value) return;
-            if (CalcMode == CalcMode.NoRecalc)
+            if (CalcMode == CalcMode.None)
             { cell.Value = value; return; }
             if (cell.Value == value) return;
             pushUndoPackage(cell.RowAllIndex, cell.ColAllIndex);

@@ -8,6 +8,8 @@ using System.Text.RegularExpressions;
 
 namespace BudgetEng.OpenXml
 {
+	using Cell = DocumentFormat.OpenXml.Spreadsheet.Cell;
+
 	// Microsoft.OpenXml SDK non offre alcun supporto per le named ranges, che invece sembrano molto importanti.
 	// Purtroppo il lavoro associato è il minimo sindacale per utilizzare questa caratteristica.
 	// Queste extension, quindi, risolvono i problemi associati

@@ -9,6 +9,8 @@ using System.Linq;
 
 namespace BudgetEng.XlsxExport
 {
+    using Cell = DocumentFormat.OpenXml.Spreadsheet.Cell;
+
     public partial class XlsxWriter
     {
 

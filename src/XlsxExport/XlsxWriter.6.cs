@@ -6,6 +6,8 @@ using DocumentFormat.OpenXml.Spreadsheet;
 
 namespace BudgetEng.XlsxExport
 {
+    using Cell = DocumentFormat.OpenXml.Spreadsheet.Cell;
+
     public partial class XlsxWriter
     {
         /// <summary>

@@ -7,6 +7,8 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 
 namespace BudgetEng.XlsxExport {
+  using Cell = DocumentFormat.OpenXml.Spreadsheet.Cell;
+
   public partial class XlsxWriter {
 
     /// <summary>

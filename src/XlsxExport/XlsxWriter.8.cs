@@ -3,6 +3,8 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Spreadsheet;
 
 namespace BudgetEng.XlsxExport {
+    using Cell = DocumentFormat.OpenXml.Spreadsheet.Cell;
+
     public partial class XlsxWriter {
         /// <summary>
         /// Writes spreadsheet row r+3 from data row r. Column 0 of data is the cached total and

@@ -24,6 +24,19 @@ namespace BudgetEng.XlsxExport
         /// </summary>
         private const int SsPrimaDimensione = 2;
 
+        /// <summary>
+        /// matrix is the whole grid, totals row and column included.
+        /// </summary>
+        public XlsxWriter(string caption, string dimName, string[] dimNames, decimal[,] matrix)
+        {
+            this.caption = caption;
+            this.dimName = dimName;
+            this.dimNames = dimNames;
+            this.matrix = matrix;
+            this.matrixRows = (uint)matrix.GetLength(0);
+            this.matrixCols = (uint)matrix.GetLength(1);
+        }
+
         // Creates an SpreadsheetDocument.
         public void CreatePackage(string filePath)
         {

@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using BudgetEng;
+using Xunit;
+
+public class XlsxTests : IDisposable
+{
+    static readonly object[] Names = { "Vendite", "Acquisti", "Personale" };
+    readonly string fileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+
+    public void Dispose()
+    {
+        File.Delete(fileName);
+    }
+
+    Eng Exported()
+    {
+        var eng = new Eng(12000, Names.Length);
+        eng.SetValue(2, 3, 1500);
+        eng.GenerateXlsxFile(fileName, "Budget 2026", "Conto", Names);
+        return eng;
+    }
+
+    [Fact]
+    public void ExportedTemplateLoadsBackTheSameGrid()
+    {
+        var eng = Exported();
+        var loaded = new Eng(0, Names.Length);
+
+        Assert.Equal("", loaded.LoadXlsxFile(fileName, "Budget 2026", "conto ", new object[] { "vendite", "Acquisti", " Personale" }));
+
+        Assert.Equal(eng.GetContent(false, true), loaded.GetContent(false, true));
+    }
+
+    [Fact]
+    public void ReaderRefusesATemplateThatDoesNotFit()
+    {
+        Exported();
+        var loaded = new Eng(0, Names.Length);
+
+        Assert.Equal("Nome della dimensione 1 errato.\nAtteso: Costi\nLetto: Acquisti",
+            loaded.LoadXlsxFile(fileName, "", "Conto", new object[] { "Vendite", "Costi", "Personale" }));
+        Assert.Equal("Il nome della dimensione non è corretto.\nAtteso: 'Reparto'\nLetto: 'Conto'",
+            loaded.LoadXlsxFile(fileName, "", "Reparto", Names));
+        Assert.Equal("Dimensione region Budget errata (attese 2 righe)",
+            loaded.LoadXlsxFile(fileName, "", "Conto", new object[] { "Vendite", "Acquisti" }));
+        Assert.Equal(0m, loaded.GetValue(0, 0));
+    }
+}
