@@ -105,10 +105,10 @@ namespace BudgetEng {
             ColAllIndex = col;
             Value = value;
             // Index 0 on either axis is the totals line: (0,0) is the global total, row 0 is
-            // ColOfTotals and column 0 is RowOfTotals.
+            // RowOfTotals and column 0 is ColOfTotals.
             Type = (row == 0 && col == 0) ? CellType.GlobalTotal :
-                   (row == 0) ? CellType.ColOfTotals :
-                   (col == 0) ? CellType.RowOfTotals : CellType.Detail;
+                   (row == 0) ? CellType.RowOfTotals :
+                   (col == 0) ? CellType.ColOfTotals : CellType.Detail;
         }
 
         internal Cell(Eng eng, int row, int col, decimal value, decimal valueRaw) {
@@ -120,8 +120,8 @@ namespace BudgetEng {
             // input.
             ValueRaw = valueRaw;
             Type = (row == 0 && col == 0) ? CellType.GlobalTotal :
-                   (row == 0) ? CellType.ColOfTotals :
-                   (col == 0) ? CellType.RowOfTotals : CellType.Detail;
+                   (row == 0) ? CellType.RowOfTotals :
+                   (col == 0) ? CellType.ColOfTotals : CellType.Detail;
         }
 
         internal Eng initSubBudget(int rowCount) {

@@ -998,11 +998,11 @@ namespace BudgetEng
         {
             if (rowsToFix.Length == 0 || colsToFix.Length == 0) return false;
 
-            rowsToFix = RowsUnbalanced
+            rowsToFix = rowsToFix
                 .OrderByDescending(l => l.Unbalance * sign)
                 .ThenByDescending(l => l.Index)
                 .ToArray();
-            colsToFix = ColsUnbalanced
+            colsToFix = colsToFix
                 .OrderByDescending(l => l.Unbalance * sign)
                 .ThenByDescending(l => l.Index)
                 .ToArray();

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using BudgetEng;
 using Xunit;
 
@@ -18,7 +19,7 @@ public class EngTests
         return shares;
     }
 
-    static void AssertBalanced(Eng eng)
+    internal static void AssertBalanced(Eng eng)
     {
         for (int r = 0; r <= eng.RowCount; r++)
             Assert.True(eng.Riga(r).IsBalanced, "riga " + r + ": " + eng.Riga(r).Unbalance);
@@ -104,6 +105,36 @@ public class EngTests
     }
 
     [Fact]
+    public void RowTotalEditIsSpreadOverItsMonths()
+    {
+        var eng = new Eng(1200, 3);
+
+        Assert.True(eng.SetValue(2, 0, 100));
+
+        Assert.Equal(100m, eng.GetValue(2, 0));
+        for (int c = 1; c <= 12; c++)
+            Assert.InRange(eng.GetValue(2, c), 8m, 9m);
+        Assert.Equal(400m, eng.GetValue(1, 0));
+        Assert.Equal(900m, eng.GetValue(0, 0));
+        AssertBalanced(eng);
+    }
+
+    [Fact(Timeout = 60000)]
+    public async Task MonthTotalEditEndsBalanced()
+    {
+        var eng = new Eng(new object[,] {
+            { 1034, 1033, 1033, 1039, 1039, 1034, 1034, 1034, 3207, 1034, 1034, 1034 },
+            { 1034, 1035, 1035, 1029, 1035, 1035, 1035, 1035, 9294, 4522, 1035, 1035 },
+            { 1035, 1035, 1035, 1035, 1029, 1035, 1035, 1035, 3210, 1035, 1035, 1035 } });
+
+        Assert.True(await Task.Run(() => eng.SetValue(0, 11, 95)));
+
+        Assert.Equal(95m, eng.GetValue(0, 11));
+        Assert.Equal(3104m, eng.GetValue(0, 12));
+        AssertBalanced(eng);
+    }
+
+    [Fact]
     public void NegativeValueIsRefused()
     {
         var eng = new Eng(1200, 3);
@@ -150,6 +181,21 @@ public class EngTests
         Assert.Equal(50m, other.GetValue(2, 3));
         Assert.Equal(1200m, other.GetValue(0, 0));
         AssertBalanced(other);
+    }
+
+    [Fact]
+    public void PercentageOfALineTotalIsTakenOnTheBudgetTotal()
+    {
+        var eng = new Eng(1200, 3);
+
+        eng.SetPercentage(1, 0, 0.5, PercentageKind.OnRowTotal);
+        Assert.Equal(600m, eng.GetValue(1, 0));
+
+        eng.SetPercentage(0, 1, 0.25, PercentageKind.OnColumnTotal);
+        Assert.Equal(300m, eng.GetValue(0, 1));
+
+        Assert.Equal(1200m, eng.GetValue(0, 0));
+        AssertBalanced(eng);
     }
 
     [Fact]
