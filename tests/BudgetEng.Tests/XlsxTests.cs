@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.IO.Compression;
+using System.Text.RegularExpressions;
 using BudgetEng;
 using Xunit;
 
@@ -45,5 +47,33 @@ public class XlsxTests : IDisposable
         Assert.Equal("Dimensione region Budget errata (attese 2 righe)",
             loaded.LoadXlsxFile(fileName, "", "Conto", new object[] { "Vendite", "Acquisti" }));
         Assert.Equal(0m, loaded.GetValue(0, 0));
+    }
+
+    void SetCellInFile(string cellReference, string value)
+    {
+        using (var zip = ZipFile.Open(fileName, ZipArchiveMode.Update))
+        {
+            var entry = zip.GetEntry("xl/worksheets/sheet1.xml");
+            string xml;
+            using (var reader = new StreamReader(entry.Open()))
+                xml = reader.ReadToEnd();
+            xml = Regex.Replace(xml, "(r=\"" + cellReference + "\"[^>]*><x:v>)[^<]*", "${1}" + value);
+            entry.Delete();
+            using (var writer = new StreamWriter(zip.CreateEntry("xl/worksheets/sheet1.xml").Open()))
+                writer.Write(xml);
+        }
+    }
+
+    [Fact]
+    public void ReaderRefusesValuesThatAreNotWholeOrDoNotAddUp()
+    {
+        Exported();
+        var loaded = new Eng(0, Names.Length);
+
+        SetCellInFile("D5", "12.5");
+        Assert.Equal("Contenuto della cella (3,3) non intero: '12.5' .", loaded.LoadXlsxFile(fileName, "", "Conto", Names));
+
+        SetCellInFile("D5", "12");
+        Assert.StartsWith("Totale della riga 2 non corrispondente: ", loaded.LoadXlsxFile(fileName, "", "Conto", Names));
     }
 }
