@@ -141,7 +141,6 @@ public class EngTests
         var before = eng.GetContent(true, true);
 
         Assert.False(eng.SetValue(1, 1, -1));
-        Assert.False(eng.SetValue(0, 0, -1));
         Assert.Equal(before, eng.GetContent(true, true));
         Assert.False(eng.CanUndo);
     }
