@@ -132,9 +132,7 @@ namespace BudgetEng
             #endregion Create empty budget structure
 
             #region Set budget value to value param, if necessary
-            // The starting total is spread only when no UI refresh delegate is registered. With a
-            // delegate set, the budget starts at zero.
-            if (value != 0 && refreshUI == null)
+            if (value != 0)
                 ProcessNewValueForBudgetTotal(value, CellTotal);
             #endregion Set budget value to value param, if necessary
 
@@ -632,7 +630,7 @@ namespace BudgetEng
                 foreach (var orthoRow in detailLine.OrthoLinesAll)
                     divideToCellsKeepRatio(
                         orthoRow.CellsDetail.Where(c => c.ColAllIndex != colIndex).ToArray(),
-                        orthoRow.CellTotal.Value - orthoRow.CellsDetail[colIndex - 1].Value);
+                        Math.Max(orthoRow.CellTotal.Value - orthoRow.CellsDetail[colIndex - 1].Value, 0));
                 balanceMatrixDetailsWithRowColKeep(detailLine.IndexAll, -1);
             }
         }
@@ -917,7 +915,7 @@ namespace BudgetEng
                 while (true)
                 {
                     var row = rowsToFix[r];
-                    var col = rowsToFix[c];
+                    var col = colsToFix[c];
                     var cell = row.CellsDetail[col.Index];
                     if (Math.Sign(row.Unbalance) == Math.Sign(col.Unbalance))
                     {
@@ -934,22 +932,22 @@ namespace BudgetEng
                         else
                         {
                             if (r2f == 1 && c2f > 1 && !rowsToFix[0].CellsDetail.Any(cell1 =>
-                                rowsToFix.Select(c2 => c2.IndexAll).Contains(cell1.ColAllIndex) && cell1.Value + Math.Sign(row.Unbalance) >= 0))
+                                colsToFix.Select(c2 => c2.IndexAll).Contains(cell1.ColAllIndex) && cell1.Value + Math.Sign(row.Unbalance) >= 0))
                             {
                                 Debugger.Break();
                                 break;
                             }
                             c++;
-                            if (c >= rowsToFix.Length) { c = 0; r++; }
+                            if (c >= colsToFix.Length) { c = 0; r++; }
                         }
                     }
                     else
                     {
                         c++;
-                        if (c >= rowsToFix.Length) { c = 0; r++; }
+                        if (c >= colsToFix.Length) { c = 0; r++; }
                     }
                     if (r >= rowsToFix.Length) r = 0;
-                    if (c >= rowsToFix.Length) c = 0;
+                    if (c >= colsToFix.Length) c = 0;
                 }
             }
             // From here only rows or only columns remain off. The whole unbalance of each line is
@@ -1055,18 +1053,18 @@ namespace BudgetEng
                 else
                 {
                     var total = remainItems.Sum(c => c.Value);
-                    // If the remaining cells sum to zero, an even share of the whole count is used
+                    // If the remaining cells sum to zero, an even share of the cells left is used
                     // as the ratio instead of dividing by zero.
-                    var ratio = total > 0m ? item.ValueRaw / total : 1m / cells.Length;
+                    var ratio = total > 0m ? item.ValueRaw / total : 1m / (cells.Length - i);
                     var newValueD = Math.Round(residualValue * ratio, RoundAt);
                     // A share is capped at the residual so no later cell is left with a negative
                     // remainder.
                     if (newValueD > residualValue)
                         newValueD = residualValue;
                     // With totals over 100, a share ending in 9 is bumped by one unit, e.g. 149
-                    // becomes 150. The difference moves to the last cell, which still takes the
-                    // exact residual.
-                    if ((newValueD % 10) == 9 && toDivide > 100)
+                    // becomes 150, unless it already takes the whole residual. The difference
+                    // moves to the last cell, which still takes the exact residual.
+                    if ((newValueD % 10) == 9 && toDivide > 100 && newValueD < residualValue)
                         newValueD += 1m;
                     residualValue -= newValueD;
                     item.SetValue(newValueD);
@@ -1074,9 +1072,9 @@ namespace BudgetEng
                 item.Row?.setSumsDirty();
                 item.Col?.setSumsDirty();
 
-                // Once the residual reaches zero the loop stops, and later cells keep their
-                // existing values rather than being set to zero.
-                if (residualValue == 0) break;
+                // Once the residual reaches zero the later cells are set to zero and the loop
+                // stops.
+                if (residualValue == 0) { cells.Skip(i + 1).ToArray().ForEach(c => c.SetValue(0)); break; }
             }
             RefreshUI();
         }

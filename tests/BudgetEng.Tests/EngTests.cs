@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using BudgetEng;
 using Xunit;
@@ -39,10 +40,22 @@ public class EngTests
         Assert.Equal(3, eng.RowCount);
         Assert.Equal(12, eng.ColCount);
         AssertBalanced(eng);
+
+        // A refresh delegate registered by a screen does not change how a budget starts.
+        var setRefreshUI = typeof(Eng).GetMethod("SetRefreshUIDelegate", BindingFlags.NonPublic | BindingFlags.Static);
+        setRefreshUI.Invoke(null, new object[] { (Action)(() => { }) });
+        try
+        {
+            Assert.Equal(1000m, new Eng(1000, 3).GetValue(0, 0));
+        }
+        finally
+        {
+            setRefreshUI.Invoke(null, new object[] { null });
+        }
     }
 
-    [Fact]
-    public void MonthlySharesSpreadTheBudget()
+    [Fact(Timeout = 60000)]
+    public async Task MonthlySharesSpreadTheBudget()
     {
         var eng = new Eng(1000, 2, Shares(0.5m, 0.5m));
 
@@ -51,6 +64,11 @@ public class EngTests
         Assert.Equal(0m, eng.GetValue(0, 3));
         Assert.Equal(250m, eng.GetValue(2, 2));
         AssertBalanced(eng);
+
+        // The last month with a share takes all that is left, 849, which ends in 9.
+        var nine = await Task.Run(() => new Eng(1000, 2, Shares(0.151m, 0.849m)));
+        Assert.Equal(849m, nine.GetValue(0, 2));
+        AssertBalanced(nine);
     }
 
     [Fact]
