@@ -296,6 +296,22 @@ namespace BudgetEng.OpenXml
 			Range = new CellRange(range);
 		}
 
+		/// <summary>
+		/// Whether defName reads as "Sheet!range", as the constructor requires.
+		/// </summary>
+		internal static bool IsNamedRange (string defName)
+		{
+			try
+			{
+				new NamedRange (defName);
+				return true;
+			}
+			catch
+			{
+				return false;
+			}
+		}
+
 		public override string ToString()
 		{
 			return Name + "!" + Range;
@@ -307,8 +323,8 @@ namespace BudgetEng.OpenXml
 		[DebuggerNonUserCode]
 		internal static string GetValue(this Cell cell, SharedStringTable sharedStringTable, string valueForNull = null)
 		{
-			// Cells with no stored value yield valueForNull.
-			if (cell.CellValue == null)
+			// Missing cells and cells with no stored value yield valueForNull.
+			if (cell?.CellValue == null)
 			{
 				return valueForNull;
 			}
@@ -326,7 +342,7 @@ namespace BudgetEng.OpenXml
 		[DebuggerNonUserCode]
 		internal static string GetValue(this Cell cell, SpreadsheetDocument spreadsheetDocument, string valueForNull = null)
 		{
-			return GetValue(cell, spreadsheetDocument.WorkbookPart.SharedStringTablePart.SharedStringTable, valueForNull);
+			return GetValue(cell, spreadsheetDocument.WorkbookPart.SharedStringTablePart?.SharedStringTable, valueForNull);
 		}
 
 		[DebuggerNonUserCode]
@@ -354,7 +370,9 @@ namespace BudgetEng.OpenXml
 			return dns == null ? new Dictionary<string, NamedRange>() :
 				dns
 					.Cast<DefinedName>()
-					.ToDictionary (dn => dn.Name.Value, dn => new NamedRange (dn.Text));
+					.Where (dn => NamedRange.IsNamedRange (dn.Text))
+					.GroupBy (dn => dn.Name.Value)
+					.ToDictionary (g => g.Key, g => new NamedRange (g.First().Text));
 
 		}
 
@@ -378,9 +396,9 @@ namespace BudgetEng.OpenXml
 		[DebuggerNonUserCode]
 		internal static Row[] GetRows(this SheetData sheetData, CellRange range)
 		{
-			return sheetData.Descendants<Row>()
-				.Skip (range.From.Row - 1)
-				.Take (range.Height)
+			var rows = sheetData.Descendants<Row>().ToArray ();
+			return Enumerable.Range (range.Top, range.Height)
+				.Select (i => rows.FirstOrDefault (row => row.RowIndex.Value == i))
 				.ToArray ();
 		}
 
@@ -406,9 +424,9 @@ namespace BudgetEng.OpenXml
 		[DebuggerNonUserCode]
 		internal static Cell[] GetCells(this Row row, CellRange range)
 		{
- 			return row.GetCells()
-				.Skip (range.Left - 1)
-				.Take (range.Width)
+			var cells = row.GetCells();
+			return Enumerable.Range (range.Left, range.Width)
+				.Select (i => cells.FirstOrDefault (c => new CellAddress (c.CellReference.Value).Col == i))
 				.ToArray ();
 		}
 
@@ -429,7 +447,7 @@ namespace BudgetEng.OpenXml
 
 			for (int r = 0; r < rows.Length; r++)
 			{
-				var cells = rows[r].GetCells (range);
+				var cells = rows[r]?.GetCells (range) ?? new Cell[0];
 				for (int c = 0; c < cells.Length; c++)
 				{
 					res[r, c] = cells[c];
@@ -447,7 +465,7 @@ namespace BudgetEng.OpenXml
 
 			for (int r = 0; r < rows.Length; r++)
 			{
-				var cells = rows[r].GetCells (namedRange);
+				var cells = rows[r]?.GetCells (namedRange) ?? new Cell[0];
 				for (int c = 0; c < cells.Length; c++)
 				{
 					res[r, c] = cells[c];

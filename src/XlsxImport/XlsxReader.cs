@@ -21,7 +21,8 @@ namespace BudgetEng.XlsxImport
 		internal static decimal[,] ReadBudget (SpreadsheetDocument spreadsheetDocument, string dimName, string[] dimNames)
 		{
 			// Only unsigned digits with an optional fractional part match, so negative values and
-			// exponent notation are rejected as non-numeric. An empty string also matches.
+			// exponent notation are rejected as non-numeric. An empty string also matches, and is
+			// rejected below.
 			Regex rex = new Regex(@"^\d*(?<decimals>\.\d*)?$");
 
 			var budgetRegion = spreadsheetDocument.GetDefinedName("Budget");
@@ -67,7 +68,7 @@ namespace BudgetEng.XlsxImport
 			matrix.ForEach((t, r, c) =>
 			{
 				var m = rex.Match(t);
-				if (!m.Success)
+				if (!m.Success || t == String.Empty)
 				{
 					throw new Exception(String.Format("Contenuto della cella ({0},{1}) non numerico: '{2}' .", r + 1, c + 1, t));
 				}

@@ -51,13 +51,18 @@ public class XlsxTests : IDisposable
 
     void SetCellInFile(string cellReference, string value)
     {
+        EditSheetInFile(xml => Regex.Replace(xml, "(r=\"" + cellReference + "\"[^>]*><x:v>)[^<]*", "${1}" + value));
+    }
+
+    void EditSheetInFile(Func<string, string> edit)
+    {
         using (var zip = ZipFile.Open(fileName, ZipArchiveMode.Update))
         {
             var entry = zip.GetEntry("xl/worksheets/sheet1.xml");
             string xml;
             using (var reader = new StreamReader(entry.Open()))
                 xml = reader.ReadToEnd();
-            xml = Regex.Replace(xml, "(r=\"" + cellReference + "\"[^>]*><x:v>)[^<]*", "${1}" + value);
+            xml = edit(xml);
             entry.Delete();
             using (var writer = new StreamWriter(zip.CreateEntry("xl/worksheets/sheet1.xml").Open()))
                 writer.Write(xml);
@@ -75,5 +80,19 @@ public class XlsxTests : IDisposable
 
         SetCellInFile("D5", "12");
         Assert.StartsWith("Totale della riga 2 non corrispondente: ", loaded.LoadXlsxFile(fileName, "", "Conto", Names));
+    }
+
+    [Fact]
+    public void ReaderFindsRowsAndCellsByTheirReference()
+    {
+        var eng = new Eng(12000, Names.Length);
+        eng.SetValue(1, 2, 0);
+        eng.GenerateXlsxFile(fileName, "Budget 2026", "Conto", Names);
+        // A spreadsheet program leaves out the rows and cells that hold nothing.
+        EditSheetInFile(xml => Regex.Replace(xml, "<x:row r=\"1\".*?</x:row>|<x:c r=\"D4\"[^>]*>.*?</x:c>", ""));
+        var loaded = new Eng(0, Names.Length);
+
+        Assert.Equal("", loaded.LoadXlsxFile(fileName, "", "Conto", Names));
+        Assert.Equal(eng.GetContent(false, true), loaded.GetContent(false, true));
     }
 }
